@@ -1,0 +1,52 @@
+using System;
+using System.Linq;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+
+namespace last_activity
+{
+    public class LastInputInfo
+    {
+
+        [DllImport("user32.dll")]
+        static extern bool GetLastInputInfo(ref Lastinputinfo plii);
+
+        public struct Lastinputinfo
+        {
+            public uint CbSize;
+            public uint DwTime;
+        }
+
+
+        public int IdleTime()
+        {
+                        Process[] ps = Process.GetProcesses();
+                        int sessionId = Process.GetCurrentProcess().SessionId;
+                        Process explorer = ps.First(k => (k.SessionId == sessionId && k.ProcessName == "explorer"));
+                        if (explorer.Id <= 0)
+                        {
+                                return 0;
+                        }
+
+                        int lastTick;
+                        uint currentTick, lastInputTick;
+                        Lastinputinfo plii = new Lastinputinfo();
+
+                        plii.CbSize = (uint)Marshal.SizeOf(plii);
+                        plii.DwTime = 0;
+                        lastTick = Environment.TickCount ;
+
+                        LastInputInfo.GetLastInputInfo(ref plii);
+                        lastInputTick = plii.DwTime;
+                        currentTick = ((uint)lastTick) - lastInputTick;
+
+                        if(currentTick <= 0)
+                        {
+                                return 0;
+                        }
+
+                        int  currentTickSeconds = (int)(currentTick / 1000u);
+                        return currentTickSeconds;
+        }
+    }
+}
