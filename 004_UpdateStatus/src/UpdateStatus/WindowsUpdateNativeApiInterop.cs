@@ -40,4 +40,47 @@ namespace WUApiLib
             set;
         }
     }
+
+    [ComImport]
+    [TypeIdentifier]
+    [Guid("07F7438C-7709-4CA5-B518-91279288134E")]
+    public interface UpdateCollection
+    {
+        void _VtblGap1_3();
+
+        [DispId(1610743809)]
+        int Count
+        {
+            [DispId(1610743809)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
+    }
+
+    [ComImport]
+    [TypeIdentifier]
+    [Guid("816858A4-260D-4260-933A-2585F1ABC76B")]
+    public interface IUpdateSession
+    {
+        void _VtblGap1_5();
+
+        [DispId(1610743812)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        IUpdateSearcher CreateUpdateSearcher();
+    }
+
+    [ComImport]
+    [Guid("816858A4-260D-4260-933A-2585F1ABC76B")]
+    [CoClass(typeof(UpdateSessionClass))]
+    public interface UpdateSession : IUpdateSession
+    {
+    }
+
+    [ComImport]
+    [Guid("4CB43D7F-7EEE-4906-8698-60DA1C38F2FE")]
+    [ClassInterface(ClassInterfaceType.None)]
+    public class UpdateSessionClass
+    {
+    }
 }

@@ -8,6 +8,13 @@ namespace BralaTix
         Stats
     }
 
+    public enum MonitoringEvent : int
+    {
+        RemoteDesktopSocketConnected = 0,
+        RemoteDesktopSocketClosed,
+        XXXRTDevDebug
+    }
+
     public enum ProcessState : int
     {
         Inactive = 0,
