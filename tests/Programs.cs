@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace Tests
 {
@@ -21,6 +22,17 @@ namespace Tests
                 RedirectStandardError = true
             };
             return Process.Start(info);
+        }
+
+        // The next line the program prints, waiting at most 20 seconds.
+        public static string ReadLine(Process p)
+        {
+            Task<string> line = p.StandardOutput.ReadLineAsync();
+            if (!line.Wait(TimeSpan.FromSeconds(20)))
+            {
+                throw new TimeoutException("no line from " + p.StartInfo.Arguments);
+            }
+            return line.Result;
         }
 
         public static Tuple<string, int> Run(string exe, string args)

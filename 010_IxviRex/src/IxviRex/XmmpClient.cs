@@ -11,7 +11,6 @@ using SharpXMPP.XMPP.Client.Elements;
 using SharpXMPP.XMPP.Client.MUC.Bookmarks;
 using SharpXMPP.XMPP.Client.Roster;
 using SharpXMPP.XMPP.Client.Disco.Elements;
-using SharpXMPP.XMPP.Extensions.Register;
 
 
 
