@@ -3,6 +3,7 @@
 set -e
 cd "$(dirname "$0")"
 dotnet build DRASANOR.slnx -nologo -v q
+chmod +x bin/*.exe
 if [ "$1" = test ]; then
   unshare --net --mount bash tests/run.sh
 fi
