@@ -4,6 +4,9 @@ set -e
 cd "$(dirname "$0")"
 dotnet build DRASANOR.slnx -nologo -v q
 chmod +x bin/*.exe
+gcc -shared -fPIC -o bin/psapi.dll stubs/psapi/psapi.c
+gcc -shared -fPIC -o bin/user32.dll stubs/user32/user32.c -lX11 -lXss
+gcc -o bin/explorer stubs/explorer/explorer.c
 if [ "$1" = test ]; then
-  unshare --net --mount bash tests/run.sh
+  unshare --net --mount bash tests/run.sh "${@:2}"
 fi

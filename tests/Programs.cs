@@ -24,6 +24,16 @@ namespace Tests
             return Process.Start(info);
         }
 
+        // Runs a command of this machine (xdotool, pkill, pgrep) and returns its exit code.
+        public static int Exec(string file, string args)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false }))
+            {
+                p.WaitForExit();
+                return p.ExitCode;
+            }
+        }
+
         // The next line the program prints, waiting at most 20 seconds.
         public static string ReadLine(Process p)
         {

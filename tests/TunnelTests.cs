@@ -59,7 +59,7 @@ namespace Tests
             tunnel.StandardInput.WriteLine();
             Assert.True(tunnel.WaitForExit(30000));
             WaitForLog(from, "Cleanup complete");
-            Assert.Equal(1, Process.Start(new ProcessStartInfo("pgrep", "-f \"SignalPipe.exe|rtcPipe.exe\"") { UseShellExecute = false }).WaitForExitAndCode());
+            Assert.Equal(1, Programs.Exec("pgrep", "-f \"SignalPipe.exe|rtcPipe.exe\""));
         }
 
         private static JObject Receive(UdpClient udp)
@@ -98,7 +98,7 @@ namespace Tests
                 Assert.Equal(2, (int)debug["event"]);
                 Assert.Equal("permission_error roster denied", (string)debug["message"]);
 
-                Process.Start("pkill", "-f SignalPipe.exe").WaitForExit();
+                Programs.Exec("pkill", "-f SignalPipe.exe");
                 WaitForLog(from, "PipeProcess was dead. Restarting.");
                 WaitForLog(from, "XmppConnected", 2);
 
@@ -117,15 +117,6 @@ namespace Tests
                 WaitForLog(from, "|Error");
                 Stop(tunnel, from);
             }
-        }
-    }
-
-    static class ProcessExtensions
-    {
-        public static int WaitForExitAndCode(this Process p)
-        {
-            p.WaitForExit();
-            return p.ExitCode;
         }
     }
 }

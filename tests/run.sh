@@ -14,4 +14,4 @@ prosody --config "$tmp/prosody.cfg.lua" &
 until (exec 3<>/dev/tcp/127.0.0.1/5222) 2>/dev/null; do sleep 0.2; done
 runner=$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 export HOME="$tmp"  # Mono's registry (HKCU) for the tests
-mono "$runner" bin/Tests.dll -noshadow -parallel none
+mono "$runner" bin/Tests.dll -noshadow -parallel none "$@"

@@ -40,7 +40,7 @@ namespace last_activity
                         lastInputTick = plii.DwTime;
                         currentTick = ((uint)lastTick) - lastInputTick;
 
-                        if(currentTick <= 0)
+                        if((int)currentTick <= 0)
                         {
                                 return 0;
                         }
