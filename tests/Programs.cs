@@ -13,7 +13,12 @@ namespace Tests
 
         public static Process Start(string exe, string args)
         {
-            var info = new ProcessStartInfo("mono", exe + " " + args)
+            return StartCommand("mono", exe + " " + args);
+        }
+
+        public static Process StartCommand(string file, string args)
+        {
+            var info = new ProcessStartInfo(file, args)
             {
                 WorkingDirectory = Bin,
                 UseShellExecute = false,
@@ -47,8 +52,15 @@ namespace Tests
 
         public static Tuple<string, int> Run(string exe, string args)
         {
-            using (Process p = Start(exe, args))
+            return RunCommand("mono", exe + " " + args);
+        }
+
+        // Runs to the end with its input closed; returns what it printed and its exit code.
+        public static Tuple<string, int> RunCommand(string file, string args)
+        {
+            using (Process p = StartCommand(file, args))
             {
+                p.StandardInput.Close();
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 return Tuple.Create(output, p.ExitCode);

@@ -122,7 +122,7 @@ namespace wake_on_lan
             }
 
             var client = new WolClass();
-            var broadcast = IPAddress.Parse("192.168.255.255");
+            var broadcast = IPAddress.Parse(Environment.GetEnvironmentVariable("WOL_GUESS_BROADCAST") ?? "192.168.255.255");
             client.Connect(broadcast, 9);
             client.SetClientToBrodcastMode();
             client.EnableBroadcast = true;
