@@ -355,6 +355,7 @@ namespace ConnectivityTestDRASANOR
                         p.Kill();
                         PrintLine("    ⚠ Process timed out.", LineStatus.Warning);
                     }
+                    p.WaitForExit(); // lets the output read asynchronously reach its end
                 }
             }
             catch (Exception ex)
