@@ -93,6 +93,8 @@ namespace Tests
                     Assert.Equal(signalling, answer.Text);
                 }
 
+                alice.Send(new XMPPMessage { To = "bob@localhost", Text = "{\"ipc_type\":3,\"rtt\":20}" });
+                WaitForLog(from, "received stats");
                 alice.Send(new XMPPMessage { To = "bob@localhost", Text = "permission_error roster denied" });
                 JObject debug = Receive(udp);
                 Assert.Equal(2, (int)debug["event"]);

@@ -20,7 +20,7 @@ namespace SharpXMPP.XMPP.Client.Capabities
 {
     public class CapabilitiesManager
     {
-        public Identity Identity { get; set; } = new Identity { Category = "client", IdentityType = "pc" };
+        public Identity Identity { get; set; }
         public string Node { get; set; }
         public List<string> Features { get; set; } = new List<string>();
 
