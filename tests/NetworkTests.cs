@@ -44,6 +44,7 @@ namespace Tests
         public void WakeOnLanSendsTheMagicPacketAndRefusesABadMac()
         {
             using (var listener = new UdpClient(new IPEndPoint(IPAddress.Any, 9)))
+            using (var port7 = new UdpClient(new IPEndPoint(IPAddress.Any, 7)))
             {
                 var bad = Programs.Run("wake-on-lan.exe", "x AA:BB:CC:DD:EE");
                 Assert.Equal(Tuple.Create("magic_packet_sent\t3", 3), bad);
@@ -55,6 +56,9 @@ namespace Tests
                 Assert.True(packet.Wait(5000));
                 byte[] mac = { 0xAA, 0xBB, 0xCC, 0xDD, 0xEE, 0xFF };
                 byte[] expected = Enumerable.Repeat((byte)0xFF, 6).Concat(Enumerable.Repeat(mac, 16).SelectMany(m => m)).ToArray();
+                Assert.Equal(expected, packet.Result.Buffer);
+                packet = port7.ReceiveAsync();  // only WakeUpNew sends on port 7
+                Assert.True(packet.Wait(5000));
                 Assert.Equal(expected, packet.Result.Buffer);
             }
         }

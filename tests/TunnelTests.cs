@@ -30,13 +30,16 @@ namespace Tests
         {
             for (int i = 0; i < 200; i++)
             {
-                using (var stream = new FileStream(Log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                if (File.Exists(Log))  // a log not written yet is an empty one
                 {
-                    stream.Seek(from, SeekOrigin.Begin);
-                    string tail = new StreamReader(stream).ReadToEnd();
-                    if (tail.Split(new[] { text }, StringSplitOptions.None).Length > times)
+                    using (var stream = new FileStream(Log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
-                        return;
+                        stream.Seek(from, SeekOrigin.Begin);
+                        string tail = new StreamReader(stream).ReadToEnd();
+                        if (tail.Split(new[] { text }, StringSplitOptions.None).Length > times)
+                        {
+                            return;
+                        }
                     }
                 }
                 Thread.Sleep(100);

@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Runs inside "unshare --net --mount": loopback and a veth pair (169.254.9.1, 169.254.9.2) up, tests/hosts over
-# /etc/hosts, Xvfb, Prosody (127.0.0.1:5222) and coturn (STUN on 3478 and 80), then the xunit console runner
-# with the given options, or the given command from the project's root.
+# /etc/hosts, the namespace's own sysfs over /sys (Mono reads each interface's state from /sys/class/net), Xvfb,
+# Prosody (127.0.0.1:5222) and coturn (STUN on 3478 and 80), then the xunit console runner with the given options,
+# or the given command from the project's root.
 set -e
 cd "$(dirname "$0")"
 ip link set lo up
@@ -12,6 +13,7 @@ ip link set veth0 up
 ip link set veth1 up
 ip route add default dev veth0
 mount --bind hosts /etc/hosts
+mount -t sysfs sysfs /sys
 export WOL_GUESS_BROADCAST=169.254.9.2  # wake-on-lan: the address WakeUpGuess sends to
 tmp=$(mktemp -d)
 trap 'kill $(jobs -p) 2>/dev/null; rm -rf "$tmp"' EXIT
