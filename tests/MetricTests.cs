@@ -42,6 +42,9 @@ namespace Tests
         [Fact]
         public void LastActivityExitsWithTheSecondsSinceTheLastInput()
         {
+            // No explorer in the session, as in a service's: no user to be idle.
+            Assert.Equal(0, Programs.Run("last-activity.exe", "").Item2);
+
             Process explorer = Process.Start(Path.Combine(Programs.Bin, "explorer"));
             try
             {

@@ -88,6 +88,10 @@ namespace Tests
                 Assert.Equal("alice", (string)monitoring["remote_jid"]);
                 Assert.Equal(5, (int)monitoring["event"]);
 
+                // A line the RTC side prints that is no JSON object is dropped; the tunnel goes on.
+                alice.Send(new XMPPMessage { To = "bob@localhost", Text = "[1]" });
+                WaitForLog(from, "relaying JVP->RTC:[1]");
+
                 XMPPMessage answer;
                 foreach (string signalling in new[] { "{\"ipc_type\":0,\"sdp\":\"x\"}", "{\"no_type\":1}" })
                 {

@@ -22,8 +22,8 @@ namespace last_activity
         {
                         Process[] ps = Process.GetProcesses();
                         int sessionId = Process.GetCurrentProcess().SessionId;
-                        Process explorer = ps.First(k => (k.SessionId == sessionId && k.ProcessName == "explorer"));
-                        if (explorer.Id <= 0)
+                        Process explorer = ps.FirstOrDefault(k => (k.SessionId == sessionId && k.ProcessName == "explorer"));
+                        if (explorer == null || explorer.Id <= 0)
                         {
                                 return 0;
                         }

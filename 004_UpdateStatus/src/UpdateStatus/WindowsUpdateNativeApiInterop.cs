@@ -8,6 +8,8 @@ namespace WUApiLib
     [Guid("D40CFF62-E08C-4498-941A-01E25F0FD33C")]
     public interface ISearchResult
     {
+        void _VtblGap1_2();
+
         [DispId(1610743811)]
         UpdateCollection Updates
         {
@@ -23,6 +25,8 @@ namespace WUApiLib
     [Guid("8F45ABF1-F9AE-4B95-A933-F0F66E5056EA")]
     public interface IUpdateSearcher
     {
+        void _VtblGap1_12();
+
         [DispId(1610743820)]
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.Interface)]

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Microsoft.Win32;
 using System;
@@ -400,7 +401,14 @@ namespace BralaTix
             if (e.Data == null) { return; };
             if (e.Data.StartsWith("{") || (e.Data.StartsWith("[")))
             {
-               ProcessRTCJsonOutputOriginal(e.Data);
+                try
+                {
+                    ProcessRTCJsonOutputOriginal(e.Data);
+                }
+                catch (JsonReaderException exception)
+                {
+                    _log.Warn("Could not parse RTC output " + e.Data + " due to " + exception.Message);
+                }
             }
             else
             {
@@ -734,7 +742,6 @@ namespace BralaTix
                 }
                 else
                 {
-                    RTCProcess.Exited -= RTCProcess_Exited;
                     RTCProcess.StandardInput.WriteLine("session_change " + reason.ToString() + " " + sessionId.ToString());
                     RTCProcess.StandardInput.Flush();
                     RTCProcess.StandardInput.WriteLine("");
