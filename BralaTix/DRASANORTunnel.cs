@@ -360,7 +360,7 @@ namespace BralaTix
                     else
                     {
                         // Add remote jid information
-                        jObject["remote_jid"] = (JToken)peerJid;
+                        jObject["remote_jid"] = peerJid;
                         string text = jObject.ToString();
 
                         // Send message to UDP
@@ -378,7 +378,7 @@ namespace BralaTix
                                 {
                                     if (service_)
                                     {
-                                        _tcpSender.SendNotifTvnServer((short)code, str.ToString());
+                                        _tcpSender.SendNotifTvnServer((short)code, str);
                                     }
                                 }
                             }
@@ -387,11 +387,9 @@ namespace BralaTix
                     break;
                 case MessageType.Stats:
                     // Add remote jid info
-                    jObject["remote_jid"] = (JToken)peerJid;
-                    string text2 = jObject.ToString();
-                    
+                    jObject["remote_jid"] = peerJid;
                     _log.Debug("received stats: ");
-                    _log.Debug(text2);
+                    _log.Debug(jObject.ToString());
                     break;
             }
         }
@@ -519,12 +517,7 @@ namespace BralaTix
             }
 
             // Check message
-            String line;
-
-
-            line = output.Data;
-
-            _log.Error("ERRORLOG: " + line);
+            _log.Error("ERRORLOG: " + output.Data);
         }
 
         private void ProcessOutput(String line)

@@ -45,8 +45,7 @@ namespace last_activity
                                 return 0;
                         }
 
-                        int  currentTickSeconds = (int)(currentTick / 1000u);
-                        return currentTickSeconds;
+                        return (int)(currentTick / 1000u);
         }
     }
 }

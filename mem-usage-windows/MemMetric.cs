@@ -35,7 +35,7 @@ namespace mem_usage_windows
         {
             long physical = PerformanceInfo.GetPhysicalAvailableMemoryInMiB();
             long total = PerformanceInfo.GetTotalMemoryInMiB();
-            float f = (float) physical / (float) total * 100;
+            float f = (float) physical / total * 100;
             return 100 - f;
             
         }

@@ -23,8 +23,8 @@ namespace smart_status_windows
                 int[] iDriveIndex = {0};
                 foreach (Hdd drive in searcher.Get().Cast<ManagementObject>().Select(drive => new Hdd
                 {
-                    Model = (string) drive["Model"].ToString().Trim(),
-                    Type = (string) drive["InterfaceType"].ToString().Trim()
+                    Model = drive["Model"].ToString().Trim(),
+                    Type = drive["InterfaceType"].ToString().Trim()
                 }))
                 {
                     dicDrives.Add(iDriveIndex[0], drive);
@@ -75,8 +75,8 @@ namespace smart_status_windows
                 {
                     var hdd = new Hdd
                     {
-                        Model = (string) drive["Model"].ToString().Trim(),
-                        Type = (string) drive["InterfaceType"].ToString().Trim()
+                        Model = drive["Model"].ToString().Trim(),
+                        Type = drive["InterfaceType"].ToString().Trim()
                     };
                     dicDrives.Add(iDriveIndex[0], hdd);
                     iDriveIndex[0]++;

@@ -132,7 +132,7 @@ namespace wake_on_lan
             // WOL packet contains a 6-bytes header and 16 times a 6-bytes sequence containing the MAC address.
             for (var i = 0; i < 6; i++)
             {
-                packet[packetIndex++] = (byte)0xFF;
+                packet[packetIndex++] = 0xFF;
             }
 
             for (var i = 0; i < 16; i++)
@@ -185,7 +185,7 @@ namespace wake_on_lan
                             // WOL packet contains a 6-bytes header and 16 times a 6-bytes sequence containing the MAC address.
                             for (var i = 0; i < 6; i++)
                             {
-                                packet[packetIndex++] = (byte)0xFF;
+                                packet[packetIndex++] = 0xFF;
                             }
 
                             for (var i = 0; i < 16; i++)
@@ -230,7 +230,7 @@ namespace wake_on_lan
             // WOL packet contains a 6-bytes header and 16 times a 6-bytes sequence containing the MAC address.
             for (var i = 0; i < 6; i++)
             {
-                packet[packetIndex++] = (byte)0xFF;
+                packet[packetIndex++] = 0xFF;
             }
 
             for (var i = 0; i < 16; i++)
