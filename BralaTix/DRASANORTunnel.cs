@@ -215,11 +215,11 @@ namespace BralaTix
                 }
             };
 
-            string jvapArgs = "";
+            string rtcArgs = "";
 
             if ((!string.IsNullOrEmpty(_user)) && (!string.IsNullOrEmpty(_hash)))
             {
-                jvapArgs = _user + " " + _hash;
+                rtcArgs = _user + " " + _hash;
             }
             if (!Environment.UserInteractive)
             {
@@ -238,7 +238,7 @@ namespace BralaTix
                     StartInfo =
                     {
                         FileName = "rtcPipe.exe",
-                        Arguments = jvapArgs,
+                        Arguments = rtcArgs,
 
                         LoadUserProfile = false,
                         WorkingDirectory = execPath,
@@ -267,7 +267,7 @@ namespace BralaTix
             if (spawningSession_)
             {
                 //Fork process into session.
-                startRtcProcess(jvapArgs, execPath);
+                startRtcProcess(rtcArgs, execPath);
 
             }
             else

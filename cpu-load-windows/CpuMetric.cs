@@ -76,12 +76,12 @@ namespace cpu_load_windows
                 var queryCollection = searcher.Get().Cast<ManagementObject>();
 
                 var n = queryCollection.First();
-                object proporcentageTime = n.Properties["PercentProcessorTime"].Value;
-                int cpuLoad = Convert.ToInt32(proporcentageTime);
+                object percentProcessorTime = n.Properties["PercentProcessorTime"].Value;
+                int cpuLoad = Convert.ToInt32(percentProcessorTime);
 
                 SetStatus(cpuLoad);
 
-                _cpuLoad = Convert.ToString(proporcentageTime, CultureInfo.InvariantCulture);
+                _cpuLoad = Convert.ToString(percentProcessorTime, CultureInfo.InvariantCulture);
 
                 return true;
             }

@@ -28,24 +28,24 @@ namespace last_activity
                                 return 0;
                         }
 
-                        int lastTick;
-                        uint currentTick, lastInputTick;
+                        int tickCount;
+                        uint idleTicks, lastInputTick;
                         Lastinputinfo plii = new Lastinputinfo();
 
                         plii.CbSize = (uint)Marshal.SizeOf(plii);
                         plii.DwTime = 0;
-                        lastTick = Environment.TickCount ;
+                        tickCount = Environment.TickCount ;
 
                         LastInputInfo.GetLastInputInfo(ref plii);
                         lastInputTick = plii.DwTime;
-                        currentTick = ((uint)lastTick) - lastInputTick;
+                        idleTicks = ((uint)tickCount) - lastInputTick;
 
-                        if((int)currentTick <= 0)
+                        if((int)idleTicks <= 0)
                         {
                                 return 0;
                         }
 
-                        return (int)(currentTick / 1000u);
+                        return (int)(idleTicks / 1000u);
         }
     }
 }

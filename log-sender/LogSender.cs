@@ -44,9 +44,9 @@ namespace log_sender
             return fileName;
         }
 
-        private static string GetLines(int lineNumber, string fileName)
+        private static string GetLines(int lineCount, string fileName)
         {
-            IEnumerable<string> lines = File.ReadLines(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\RemoteToPC\\logs\\" + fileName).Reverse().ToArray().Take(lineNumber).Reverse().ToArray();
+            IEnumerable<string> lines = File.ReadLines(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\RemoteToPC\\logs\\" + fileName).Reverse().ToArray().Take(lineCount).Reverse().ToArray();
             return string.Join("\n", lines);
         }
 

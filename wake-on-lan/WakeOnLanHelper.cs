@@ -8,7 +8,7 @@ namespace wake_on_lan
 {
     public class WolClass : UdpClient
     {
-        public void SetClientToBrodcastMode()
+        public void SetClientToBroadcastMode()
         {
             if (base.Active)
             {
@@ -124,7 +124,7 @@ namespace wake_on_lan
             var client = new WolClass();
             var broadcast = IPAddress.Parse(Environment.GetEnvironmentVariable("WOL_GUESS_BROADCAST") ?? "192.168.255.255");
             client.Connect(broadcast, 9);
-            client.SetClientToBrodcastMode();
+            client.SetClientToBroadcastMode();
             client.EnableBroadcast = true;
             var packetIndex = 0;
             var packet = new byte[102];
@@ -222,7 +222,7 @@ namespace wake_on_lan
 
             var client = new WolClass();
             client.Connect(IPAddress.Broadcast, 9);
-            client.SetClientToBrodcastMode();
+            client.SetClientToBroadcastMode();
             client.EnableBroadcast = true;
             var packetIndex = 0;
             var packet = new byte[102];
