@@ -46,15 +46,15 @@ namespace mem_usage_windows
             
             if (memusageInt < warning)
             {
-                return 0;
+                return (int) StatusCode.OK;
             }
             else if ((memusageInt >= warning) && (memusageInt < critical))
             {
-                return 1;
+                return (int) StatusCode.WARNING;
             }
             else
             {
-                return 2;
+                return (int) StatusCode.CRITICAL;
             }
         }
 
